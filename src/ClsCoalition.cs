@@ -1,0 +1,17 @@
+using System.Collections;
+
+namespace iQSAsst
+{
+    public class ClsCoalition
+    {
+        /// <summary>
+        /// Both parameters are ignored, and the method always returns a new empty list.
+        /// </summary>
+        public ArrayList DoArrayListXM(ArrayList BulkParam , bool IFEncrypt)
+        {
+            ArrayList AL_Return = new ArrayList();
+            return AL_Return; // 傳回值
+
+        }
+    }
+}
