@@ -298,7 +298,15 @@ namespace iQSAsst
             //尝试与服务器通讯
             service = new QueryService.ISMPServiceService();
             service.Proxy = myProxy;
-            rsp = service.testcommunicate(echo);
+            try
+            {
+                rsp = service.testcommunicate(echo);
+            }
+            catch (Exception ex)
+            {
+                // 无法连接时同样按配置错误处理
+                Logger.error(ex);
+            }
             // Any null, empty or non-matching reply counts as a failed configuration, and the
             // dialog stays open for correction.
             if (rsp == null || rsp.Length < 1 || rsp[0] == null || !rsp[0].Equals(echo[0]))

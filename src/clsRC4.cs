@@ -54,6 +54,23 @@ namespace iQSAsst
                 t = ++t % key_data_len;
             }
         }
+        private void rc4_calculate(byte[] buffer_ptr, int buffer_len, Rc4Key key)
+        {
+            byte x = key.x;
+            byte y = key.y;
+            byte[] state = key.state;
+            for (int counter = 0; counter < buffer_len; ++counter)
+            {
+                x = (byte)(x + 1);
+                y = (byte)(state[x] + y);
+                byte tmp = state[x];
+                state[x] = state[y];
+                state[y] = tmp;
+                buffer_ptr[counter] ^= state[(state[x] + state[y]) & 0xff];
+            }
+            key.x = x;
+            key.y = y;
+        }
     }
     public class Rc4Key
     {

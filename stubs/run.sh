@@ -1,0 +1,53 @@
+#!/usr/bin/env bash
+# 在本机运行 iQSAsst 所需的替代环境：Debian 软件包、MariaDB（代替 SQL Server/Access 数据库）及表结构、
+# Xvfb（没有 DISPLAY 时）和 ISMP 服务替代品。
+#   bash stubs/run.sh test            安装、准备数据库、编译并运行测试
+#   bash stubs/run.sh start [端口]    准备数据库、编译，启动 ISMP 服务替代品和 iQSAsst
+set -euo pipefail
+cd "$(dirname "$0")/.."
+
+SUDO=""
+[ "$(id -u)" = 0 ] || SUDO=sudo
+missing=""
+for p in mono-devel libmono-system-web-services4.0-cil libmono-system-windows-forms4.0-cil xvfb mariadb-server fonts-wqy-zenhei; do
+  dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+  $SUDO apt-get update -q
+  DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y -q $missing
+fi
+
+# MariaDB：账号 iqs/iqs（OleDb 替代品的默认值），数据库 telnoto_iQS、telnoto_iDecl、database
+# （Jet 的 telnoto_iQS.mdb 和 module10\database.mdb）以及测试用的 iqs_test
+mysqladmin ping >/dev/null 2>&1 || $SUDO service mariadb start
+sql="CREATE USER IF NOT EXISTS 'iqs'@'localhost' IDENTIFIED BY 'iqs';"
+for db in telnoto_iQS telnoto_iDecl database iqs_test; do
+  sql="$sql CREATE DATABASE IF NOT EXISTS \`$db\` DEFAULT CHARSET utf8mb4; GRANT ALL ON \`$db\`.* TO 'iqs'@'localhost';"
+done
+$SUDO mysql -e "$sql"
+for db in telnoto_iQS telnoto_iDecl database iqs_test; do
+  cat db/schema.sql stubs/OleDb/cdate.sql | $SUDO mysql "$db"
+done
+
+if [ -z "${DISPLAY:-}" ]; then
+  export DISPLAY=:99
+  pgrep -x Xvfb >/dev/null || (Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
+  sleep 1
+fi
+export MONO_IOMAP=all LANG=zh_CN.UTF-8
+
+case "${1:-start}" in
+  test)
+    dotnet build
+    dotnet test tests/iQSAsst.Tests
+    ;;
+  start)
+    port="${2:-8090}"
+    dotnet build
+    dotnet build stubs/ISMPService
+    mono stubs/ISMPService/bin/Debug/net48/ISMPService.exe "$port" &
+    trap 'kill $!' EXIT
+    echo "ISMP 服务替代品监听端口 $port：在“我要配置系统参数”的代理服务器设置中填 localhost 和 $port"
+    mono bin/Debug/net48/iQSAsst.exe
+    ;;
+esac
