@@ -492,8 +492,8 @@ namespace iQSAsst
 				if(listTemp != null && listTemp.Length > 0)
 				{
 					for(i=0; i<listTemp.Length; i++)
-					{ //生产企业|组批号|发送企业|flowNo
-						// Each row is split on '|' into its columns: manufacturer, batch ID,
+					{ //组批号|生产企业|发送企业|flowNo
+						// Each row is split on '|' into its columns: batch ID, manufacturer,
 						// sender, and flow number.
 						listFind = listTemp[i].Split('|');
 						this.listView2.Items.Add(new ListViewItem(listFind));
