@@ -2,19 +2,25 @@
 # 在本机运行 iQSAsst 所需的替代环境：Debian 软件包、MariaDB（代替 SQL Server/Access 数据库）及表结构、
 # Xvfb（没有 DISPLAY 时）和 ISMP 服务替代品。
 #   bash stubs/run.sh test            安装、准备数据库、编译并运行测试
-#   bash stubs/run.sh start [端口]    准备数据库、编译，启动 ISMP 服务替代品和 iQSAsst
+#   bash stubs/run.sh start [端口 [服务替代品的选项]]  准备数据库、编译，启动 ISMP 服务替代品和 iQSAsst
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
 SUDO=""
 [ "$(id -u)" = 0 ] || SUDO=sudo
 missing=""
-for p in mono-devel libmono-system-web-services4.0-cil libmono-system-windows-forms4.0-cil xvfb mariadb-server fonts-wqy-zenhei; do
+for p in mono-devel libmono-system-web-services4.0-cil libmono-system-windows-forms4.0-cil xvfb mariadb-server fonts-wqy-zenhei locales; do
   dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
 done
 if [ -n "$missing" ]; then
   $SUDO apt-get update -q
   DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y -q $missing
+fi
+
+# 程序按 zh_CN.UTF-8 格式化日期、写日志
+if ! locale -a | grep -qi '^zh_CN.utf8$'; then
+  echo 'zh_CN.UTF-8 UTF-8' | $SUDO tee -a /etc/locale.gen >/dev/null
+  $SUDO locale-gen
 fi
 
 # MariaDB：账号 iqs/iqs（OleDb 替代品的默认值），数据库 telnoto_iQS、telnoto_iDecl、database
@@ -31,8 +37,8 @@ done
 
 if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:99
-  pgrep -x Xvfb >/dev/null || (Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
-  sleep 1
+  [ -e /tmp/.X11-unix/X99 ] || (Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
+  for i in $(seq 50); do [ -e /tmp/.X11-unix/X99 ] && break; sleep 0.2; done
 fi
 export MONO_IOMAP=all LANG=zh_CN.UTF-8
 
@@ -45,7 +51,7 @@ case "${1:-start}" in
     port="${2:-8090}"
     dotnet build
     dotnet build stubs/ISMPService
-    mono stubs/ISMPService/bin/Debug/net48/ISMPService.exe "$port" &
+    mono stubs/ISMPService/bin/Debug/net48/ISMPService.exe "$port" "${@:3}" &
     trap 'kill $!' EXIT
     echo "ISMP 服务替代品监听端口 $port：在“我要配置系统参数”的代理服务器设置中填 localhost 和 $port"
     mono bin/Debug/net48/iQSAsst.exe

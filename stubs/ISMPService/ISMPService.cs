@@ -1,5 +1,6 @@
 // 替代品（stand-in）：ISMP 申报平台 Web 服务及其后面的 IRDex 交换服务器的小型替代品。
 // 用法：mono ISMPService.exe 端口 [--send-type W|I] [--irdex-host 主机] [--irdex-port 端口] [--irdex-name 域名]
+//       [--irdex-recv 平台接收UID]
 // 它在本机“端口”上用 HttpListener（前缀 http://+:端口/）回答 SOAP RPC 调用；程序经自己的代理设置
 // （WSProxyUsed/Host/Port）把请求发到这里。数据只保存在内存中。
 //
@@ -18,7 +19,7 @@
 //   account([确认号]) -> "0" 确认下载成功，否则为原因
 //   testcommunicate(参数) -> 原样返回参数
 // IRDex 端口（默认为 端口+1）使用 stubs/iRdexClient 的文本协议：登录用 verifyLogUser 发给企业的
-// UID（企业代码@域名）和密码；发往平台接收 UID（ismp@域名）的 XML 消息按 receiveXml 处理，
+// UID（企业代码@域名）和密码；发往平台接收 UID（默认 ismp@域名）的 XML 消息按 receiveXml 处理，
 // 发往其他 UID 的消息等候该 UID 的 RECV。
 using System;
 using System.Collections;
@@ -50,7 +51,7 @@ namespace ISMPService
     {
         const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
         const string ResponseNs = "http://203.0.113.10/ismp/services/ISMPService";
-        public const string RecvUser = "ismp";
+        public string RecvUser = "ismp";
 
         public string SendType = "W";
         public string IrdexHost = "localhost";
@@ -79,6 +80,7 @@ namespace ISMPService
                 if (args[i] == "--irdex-host") server.IrdexHost = args[i + 1];
                 if (args[i] == "--irdex-port") server.IrdexPort = int.Parse(args[i + 1]);
                 if (args[i] == "--irdex-name") server.IrdexName = args[i + 1];
+                if (args[i] == "--irdex-recv") server.RecvUser = args[i + 1];
             }
             server.Start(port);
             Console.WriteLine("ISMP 服务替代品在端口 " + port + " 监听，IRDex 端口 " + server.IrdexPort);
@@ -453,7 +455,12 @@ namespace ISMPService
                     {
                         parts[i] = Encoding.UTF8.GetString(Convert.FromBase64String(parts[i]));
                     }
-                    if (parts[0] == "QUIT") break;
+                    if (parts[0] == "QUIT")
+                    {
+                        writer.WriteLine("OK");
+                        writer.Flush();
+                        break;
+                    }
                     string[] reply;
                     lock (this)
                     {

@@ -19,6 +19,7 @@ namespace iQSAsst.Tests
             {
                 Login(form, 2, ent, "user", "pass");
                 Assert.IsType<UCReceive>(Screen(form));
+                Assert.StartsWith("http://ismp.declaration.example/ismp/login.do?iqsasstsession=", (string)form.linkLabel1.Links[0].LinkData);
             }
             SystemInfo info = SystemInfo.getInstance();
             Assert.Equal(ent, info.EnterpriseID);
