@@ -76,7 +76,7 @@ namespace iQSAsst.Tests
             }
         }
 
-        public static void Sql(string sql, params object[] values)
+        static OleDbCommand Command(string sql, object[] values)
         {
             OleDbConnection conn = new OleDbConnection();
             conn.ConnectionString = DbConn;
@@ -88,23 +88,20 @@ namespace iQSAsst.Tests
             {
                 cmd.Parameters.AddWithValue("p", value);
             }
+            return cmd;
+        }
+
+        public static void Sql(string sql, params object[] values)
+        {
+            OleDbCommand cmd = Command(sql, values);
             cmd.ExecuteNonQuery();
-            conn.Close();
+            cmd.Connection.Close();
         }
 
         public static List<string[]> Rows(string sql, int columns, params object[] values)
         {
             List<string[]> rows = new List<string[]>();
-            OleDbConnection conn = new OleDbConnection();
-            conn.ConnectionString = DbConn;
-            conn.Open();
-            OleDbCommand cmd = new OleDbCommand();
-            cmd.Connection = conn;
-            cmd.CommandText = sql;
-            foreach (object value in values)
-            {
-                cmd.Parameters.AddWithValue("p", value);
-            }
+            OleDbCommand cmd = Command(sql, values);
             OleDbDataReader reader = cmd.ExecuteReader();
             while (reader.Read())
             {
@@ -116,7 +113,7 @@ namespace iQSAsst.Tests
                 rows.Add(row);
             }
             reader.Close();
-            conn.Close();
+            cmd.Connection.Close();
             return rows;
         }
 
