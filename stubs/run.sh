@@ -35,10 +35,16 @@ for db in telnoto_iQS telnoto_iDecl database iqs_test; do
   cat db/schema.sql stubs/OleDb/cdate.sql | $SUDO mysql "$db"
 done
 
+# 没有 DISPLAY 时启动自己的 Xvfb，由它选一个空闲的显示号（旧的 /tmp/.X11-unix 套接字不算数）
+pids=""
+trap '[ -z "$pids" ] || kill $pids' EXIT
 if [ -z "${DISPLAY:-}" ]; then
-  export DISPLAY=:99
-  [ -e /tmp/.X11-unix/X99 ] || (Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
-  for i in $(seq 50); do [ -e /tmp/.X11-unix/X99 ] && break; sleep 0.2; done
+  fd="$(mktemp)"
+  Xvfb -displayfd 3 -screen 0 1024x768x24 3>"$fd" >/dev/null 2>&1 &
+  pids="$!"
+  for i in $(seq 100); do [ -s "$fd" ] && break; sleep 0.1; done
+  export DISPLAY=":$(head -1 "$fd")"
+  rm -f "$fd"
 fi
 export MONO_IOMAP=all LANG=zh_CN.UTF-8
 
@@ -52,7 +58,7 @@ case "${1:-start}" in
     dotnet build
     dotnet build stubs/ISMPService
     mono stubs/ISMPService/bin/Debug/net48/ISMPService.exe "$port" "${@:3}" &
-    trap 'kill $!' EXIT
+    pids="$pids $!"
     echo "ISMP 服务替代品监听端口 $port：在“我要配置系统参数”的代理服务器设置中填 localhost 和 $port"
     mono bin/Debug/net48/iQSAsst.exe
     ;;
