@@ -17,21 +17,27 @@ namespace iQSAsst
             {
                 return false;
             }
-            string user = setting.ReadAppSetting("WSProxyUser");
-            string domain = setting.ReadAppSetting("WSProxyDomain");
-            myProxy = new WebProxy(setting.ReadAppSetting("WSProxyHost"), commFunction.intParse(setting.ReadAppSetting("WSProxyPort"), 80));
+            myProxy = CreateProxy(setting.ReadAppSetting("WSProxyHost"), setting.ReadAppSetting("WSProxyPort"),
+                setting.ReadAppSetting("WSProxyUser"), setting.ReadAppSetting("WSProxyPass"), setting.ReadAppSetting("WSProxyDomain"));
+            return true;
+        }
+
+        //生成代理服务器：给出用户名时才附加身份凭据，域名非空时一并传入
+        public static WebProxy CreateProxy(string host, string port, string user, string pass, string domain)
+        {
+            WebProxy proxy = new WebProxy(host, commFunction.intParse(port, 80));
             if (user.Length > 0)
             {
                 if (domain.Length > 0)
                 {
-                    myProxy.Credentials = new NetworkCredential(user, setting.ReadAppSetting("WSProxyPass"), domain);
+                    proxy.Credentials = new NetworkCredential(user, pass, domain);
                 }
                 else
                 {
-                    myProxy.Credentials = new NetworkCredential(user, setting.ReadAppSetting("WSProxyPass"));
+                    proxy.Credentials = new NetworkCredential(user, pass);
                 }
             }
-            return true;
+            return proxy;
         }
     }
 }

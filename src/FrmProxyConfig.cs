@@ -279,21 +279,7 @@ namespace iQSAsst
             QueryService.ISMPServiceService service = null;
 
             //生成代理服务器
-            myProxy = new System.Net.WebProxy(tbx_Host.Text, commFunction.intParse(tbx_Port.Text, 80));
-
-            // Credentials are attached only when a user name is given; the domain is passed only
-            // when it is non-empty.
-            if (tbx_User.Text.Length > 0)
-            {
-                if (tbx_Domain.Text.Length > 0)
-                {
-                    myProxy.Credentials = new System.Net.NetworkCredential(tbx_User.Text, tbx_Pass.Text, tbx_Domain.Text);
-                }
-                else
-                {
-                    myProxy.Credentials = new System.Net.NetworkCredential(tbx_User.Text, tbx_Pass.Text);
-                }
-            }
+            myProxy = ClsWebProxy.CreateProxy(tbx_Host.Text, tbx_Port.Text, tbx_User.Text, tbx_Pass.Text, tbx_Domain.Text);
 
             //尝试与服务器通讯
             service = new QueryService.ISMPServiceService();

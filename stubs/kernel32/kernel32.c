@@ -41,11 +41,8 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
             }
         }
     }
-    if (size <= 0) {
-        if (f) fclose(f);
-        return 0;
-    }
-    snprintf(retVal, (size_t)size, "%s", value);
     if (f) fclose(f);
+    if (size <= 0) return 0;
+    snprintf(retVal, (size_t)size, "%s", value);
     return (int)strlen(retVal);
 }
