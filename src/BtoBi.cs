@@ -104,6 +104,7 @@ namespace iQSAsst
     		try
 			{
 				doc = new System.Xml.XmlDocument();
+				doc.XmlResolver=null;	// 不解析报文中的外部实体
 				doc.PreserveWhitespace=true;
 				doc.LoadXml(message);
 
@@ -145,6 +146,8 @@ namespace iQSAsst
 							iChildCount=xmlSubNodeChildList.Count;
 							for (int m=0;m<iChildCount;m++)
 							{
+								if (!(xmlSubNodeChildList.Item(m) is System.Xml.XmlElement))
+									continue;	// 跳过货物记录之间的空白
 								goodMesg=new GoodMessage();
 								goodMesg.bulkMessage=bulkMesg;
                                 xmlEleNode = (System.Xml.XmlElement)xmlSubNodeChildList.Item(m);
@@ -161,9 +164,9 @@ namespace iQSAsst
                                 string nstdquantity = commFunction.getNodeValue(xmlEleNode, "STD_QUANTITY");
                                 if (DESKey.Trim() != "" && DESIv.Trim() != "")
                                 {
-                                    goodMesg.QUANTITY = des.DESMethod(DESKey.Trim(), DESIv, nquantity, "ENCRYPT");
-                                    goodMesg.WEIGHT = des.DESMethod(DESKey, DESIv, nweight, "ENCRYPT");
-                                    goodMesg.STD_QUANTITY = des.DESMethod(DESKey, DESIv, nstdquantity, "ENCRYPT");
+                                    goodMesg.QUANTITY = des.DESMethod(DESKey.Trim(), DESIv, nquantity, "DECRYPT");
+                                    goodMesg.WEIGHT = des.DESMethod(DESKey, DESIv, nweight, "DECRYPT");
+                                    goodMesg.STD_QUANTITY = des.DESMethod(DESKey, DESIv, nstdquantity, "DECRYPT");
                                 }
                                 else
                                 {
@@ -180,7 +183,7 @@ namespace iQSAsst
                                     string stdweight = commFunction.getNodeValue(xmlEleNode, "STD_WEIGHT");
                                     if (DESKey.Trim() != "" && DESIv.Trim() != "")
                                     {
-                                        goodMesg.STD_QUANTITY = des.DESMethod(DESKey, DESIv, stdweight, "ENCRYPT");
+                                        goodMesg.STD_QUANTITY = des.DESMethod(DESKey, DESIv, stdweight, "DECRYPT");
                                     }
                                     else
                                     {

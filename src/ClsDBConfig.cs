@@ -521,18 +521,18 @@ namespace iQSAsst
             StringBuilder tempStr;
             if (server.Trim().Equals("") || username.Trim().Equals(""))	//iie server是enlink服务器
             {
-                searchfolder += "\\DatabaseSetup.ini";
+                string inifile = searchfolder + "\\DatabaseSetup.ini";
                 tempStr = new StringBuilder(255);
-                GetPrivateProfileString("DbInfo", "serverName", "", tempStr, 255, searchfolder);	//enlink server
+                GetPrivateProfileString("DbInfo", "serverName", "", tempStr, 255, inifile);	//enlink server
                 serverName = tempStr.ToString();
                 tempStr.Remove(0, tempStr.Length);
-                GetPrivateProfileString("DbInfo", "databaseName", "", tempStr, 255, searchfolder);	//数据库名
+                GetPrivateProfileString("DbInfo", "databaseName", "", tempStr, 255, inifile);	//数据库名
                 databaseName = tempStr.ToString();
                 tempStr.Remove(0, tempStr.Length);
-                GetPrivateProfileString("DbInfo", "userName", "", tempStr, 255, searchfolder);		//连接enlink的用户
+                GetPrivateProfileString("DbInfo", "userName", "", tempStr, 255, inifile);		//连接enlink的用户
                 userName = tempStr.ToString();
                 tempStr.Remove(0, tempStr.Length);
-                GetPrivateProfileString("DbInfo", "passWord", "", tempStr, 255, searchfolder);		//连接enlink的密码
+                GetPrivateProfileString("DbInfo", "passWord", "", tempStr, 255, inifile);		//连接enlink的密码
                 passWord = tempStr.ToString();
                 if (serverName.Trim().Length < 1)
                 {

@@ -177,7 +177,7 @@ namespace iQSAsst
                         {
                             strTemp = commFunction.getDbString(dbReader, 1);
                         }
-                        if (strTemp.Length > 0 && arrParam[5].IndexOf(strTemp) < 0)
+                        if (strTemp.Length > 0 && ("," + arrParam[5] + ",").IndexOf("," + strTemp + ",") < 0)
                         {
                             if (arrParam[5].Length < 1)
                             {
@@ -194,7 +194,7 @@ namespace iQSAsst
                         {
                             strTemp = commFunction.getDbString(dbReader, 2);
                         }
-                        if (strTemp.Length > 0 && arrParam[6].IndexOf(strTemp) < 0)
+                        if (strTemp.Length > 0 && ("," + arrParam[6] + ",").IndexOf("," + strTemp + ",") < 0)
                         {
                             if (arrParam[6].Length < 1)
                             {
@@ -283,7 +283,7 @@ namespace iQSAsst
                 element2 = commFunction.addChildElement(xmldocument, element, "MES_BODY", "");
                 for (int i = 0; i < BulkParam.Count; i++)
                 {
-                    if (BulkParamList[i] != null)
+                    if (BulkParamList[i] != null && ((ArrayList)BulkParamList[i]).Count > 0)
                     {
                         arrParam = (string[])BulkParam[i];
                         paramList = (ArrayList)BulkParamList[i];
@@ -579,13 +579,13 @@ namespace iQSAsst
                     cArray = new string[25];
                     ((string[])BulkParam[0]).CopyTo(cArray, 0);
 
-                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[20], "ENCRYPT");
+                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[20], "DECRYPT");
                     decTempStdWeight = commFunction.doubleParse(strResult, 0);
-                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[17], "ENCRYPT");
+                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[17], "DECRYPT");
                     decTempStdQuantity = commFunction.doubleParse(strResult, 0);
-                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[14], "ENCRYPT");
+                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[14], "DECRYPT");
                     decTempWeight = commFunction.doubleParse(strResult, 0);
-                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[11], "ENCRYPT");
+                    strResult = objDES.DESMethod(strKeySerial, strKeyIV, cArray[11], "DECRYPT");
                     decTempQuantity = commFunction.doubleParse(strResult, 0);
 
                     for (int i = BulkParam.Count - 1; i > 0; i--)
@@ -595,13 +595,13 @@ namespace iQSAsst
                         if (tmpArray[2].Equals(cArray[2]) && tmpArray[0].Equals(cArray[0])
                             && tmpArray[4].Equals(cArray[4]))
                         {
-                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[20], "ENCRYPT");
+                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[20], "DECRYPT");
                             decTempStdWeight += commFunction.doubleParse(strResult, 0);
-                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[17], "ENCRYPT");
+                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[17], "DECRYPT");
                             decTempStdQuantity += commFunction.doubleParse(strResult, 0);
-                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[14], "ENCRYPT");
+                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[14], "DECRYPT");
                             decTempWeight += commFunction.doubleParse(strResult, 0);
-                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[11], "ENCRYPT");
+                            strResult = objDES.DESMethod(strKeySerial, strKeyIV, tmpArray[11], "DECRYPT");
                             decTempQuantity += commFunction.doubleParse(strResult, 0);
                             BulkParam.RemoveAt(i);
                         }

@@ -278,19 +278,19 @@ namespace iQSAsst
 
             QueryService.ISMPServiceService service = null;
 
-            //生成代理服务器
-            myProxy = ClsWebProxy.CreateProxy(tbx_Host.Text, tbx_Port.Text, tbx_User.Text, tbx_Pass.Text, tbx_Domain.Text);
-
-            //尝试与服务器通讯
-            service = new QueryService.ISMPServiceService();
-            service.Proxy = myProxy;
             try
             {
+                //生成代理服务器
+                myProxy = ClsWebProxy.CreateProxy(tbx_Host.Text, tbx_Port.Text, tbx_User.Text, tbx_Pass.Text, tbx_Domain.Text);
+
+                //尝试与服务器通讯
+                service = new QueryService.ISMPServiceService();
+                service.Proxy = myProxy;
                 rsp = service.testcommunicate(echo);
             }
             catch (Exception ex)
             {
-                // 无法连接时同样按配置错误处理
+                // 地址无效或无法连接时同样按配置错误处理
                 Logger.error(ex);
             }
             // Any null, empty or non-matching reply counts as a failed configuration, and the

@@ -196,8 +196,10 @@ namespace iQSAsst
         //建立连接
         public int connect(string serverIP, string port,string UserID,string pwd,string key)
         {
-            // Each call builds a new Connection and Session and replaces the previous ones, so
-            // send, recv and SetTradePartner always use the most recent connect.
+            // Each call stops the previous connection, then builds a new Connection and Session
+            // that replace the previous ones, so send, recv and SetTradePartner always use the
+            // most recent connect.
+            Stop();
             conn = new Connection();
             conn.ServerName=serverIP;
             conn.UID = new Uid(UserID);
@@ -368,6 +370,10 @@ namespace iQSAsst
             {
                 DisplayInfo("接收成功" + msg.From.User);
                 XMLMessage xmlmsg = msg as XMLMessage;
+                if (xmlmsg == null)
+                {
+                    return "";      // 不是 XML 消息
+                }
                 string xml = xmlmsg.GetXML().OuterXml;
                 return xml;
             }

@@ -275,6 +275,7 @@ namespace iQSAsst
                 {
                     this.radioButton3.Checked = true;
                 }
+                this.cbx_SaveLogin.Checked = !setting.ReadAppSetting("SaveLogin").Equals("False");
                 if (this.cbx_SaveLogin.Checked)
                 {
                     rc = new RC4();

@@ -492,10 +492,13 @@ namespace iQSAsst
 				if(listTemp != null && listTemp.Length > 0)
 				{
 					for(i=0; i<listTemp.Length; i++)
-					{ //组批号|生产企业|发送企业|flowNo
-						// Each row is split on '|' into its columns: batch ID, manufacturer,
-						// sender, and flow number.
+					{ //生产企业|组批号|发送企业|flowNo
+						// Each row is split on '|'; the manufacturer and the batch ID swap places
+						// to follow the list's columns: batch ID, manufacturer, sender, flow number.
 						listFind = listTemp[i].Split('|');
+						string strProducer = listFind[0];
+						listFind[0] = listFind[1];
+						listFind[1] = strProducer;
 						this.listView2.Items.Add(new ListViewItem(listFind));
 					}
 				}

@@ -18,11 +18,11 @@ namespace iQSAsst
         {
             if (MODE.ToUpper() == "ENCRYPT")
             {
-                return Decode(key, IV, data);
+                return Encode(key, IV, data);
             }
             else
             {
-                return Encode(key, IV, data);
+                return Decode(key, IV, data);
             }
         }
         // 加密         

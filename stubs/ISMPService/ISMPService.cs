@@ -14,7 +14,7 @@
 //   receiveXml([企业代码, 用户名, 密码], [ClsiQS.OutputXMLString 生成的 XML])
 //       -> ["0", 说明] 或 ["1", 原因]；每个 BULK_LIST 成为接收企业（RECEIVER_CODE）的一个传输文件
 //   searchTransFile([企业ID, "0000" 未下载 | "1000" 已下载, 组批号前缀])
-//       -> ["组批号|生产企业名称|发送企业名称|流水号", ...]
+//       -> ["生产企业名称|组批号|发送企业名称|流水号", ...]
 //   downTransFile([流水号]) -> ["确认号|DES密钥|DES向量|TORRALIX_BULK XML"]，数量和重量用该密钥 DES 加密
 //   account([确认号]) -> "0" 确认下载成功，否则为原因
 //   testcommunicate(参数) -> 原样返回参数
@@ -399,7 +399,7 @@ namespace ISMPService
                 if (file.Receiver == Arg(a, 0) && file.Confirmed == (Arg(a, 1) == "1000")
                     && file.BatchId.StartsWith(Arg(a, 2)))
                 {
-                    rows.Add(file.BatchId + "|" + file.Producer + "|" + file.Sender + "|" + file.FlowNo);
+                    rows.Add(file.Producer + "|" + file.BatchId + "|" + file.Sender + "|" + file.FlowNo);
                 }
             }
             return (string[])rows.ToArray(typeof(string));

@@ -134,16 +134,20 @@ namespace iQSAsst.Tests
             using (FrmProxyConfig dialog = new FrmProxyConfig())
             {
                 dialog.Show();
+                Find<TextBox>(dialog, "tbx_Host").Text = "bad host";
+                Find<TextBox>(dialog, "tbx_Port").Text = Port.ToString();
+                Click(dialog, "btnSave");
+                Assert.Equal("代理服务器配置错误，请重新配置！", Messages[0]);
                 Find<TextBox>(dialog, "tbx_Host").Text = "localhost";
                 Find<TextBox>(dialog, "tbx_Port").Text = FreePort().ToString();
                 Find<TextBox>(dialog, "tbx_User").Text = "proxyuser";
                 Click(dialog, "btnSave");
-                Assert.Equal("代理服务器配置错误，请重新配置！", Messages[0]);
+                Assert.Equal("代理服务器配置错误，请重新配置！", Messages[1]);
                 Assert.Equal("old", setting.ReadAppSetting("WSProxyHost"));
 
                 Find<TextBox>(dialog, "tbx_Port").Text = Port.ToString();
                 Click(dialog, "btnSave");
-                Assert.Equal("代理服务器配置成功！", Messages[1]);
+                Assert.Equal("代理服务器配置成功！", Messages[2]);
             }
             Assert.Equal("localhost", setting.ReadAppSetting("WSProxyHost"));
             Assert.Equal(Port.ToString(), setting.ReadAppSetting("WSProxyPort"));
@@ -196,8 +200,8 @@ namespace iQSAsst.Tests
             doc.LoadXml(file.Xml);
             Assert.Equal(1, doc.GetElementsByTagName("BULK_GOODS_RECORD").Count);
             ClsDES des = new ClsDES();
-            Assert.Equal("20", des.DESMethod(file.DESKey, file.DESIv, doc.GetElementsByTagName("QUANTITY")[0].InnerText, "ENCRYPT"));
-            Assert.Equal("201", des.DESMethod(file.DESKey, file.DESIv, doc.GetElementsByTagName("WEIGHT")[0].InnerText, "ENCRYPT"));
+            Assert.Equal("20", des.DESMethod(file.DESKey, file.DESIv, doc.GetElementsByTagName("QUANTITY")[0].InnerText, "DECRYPT"));
+            Assert.Equal("201", des.DESMethod(file.DESKey, file.DESIv, doc.GetElementsByTagName("WEIGHT")[0].InnerText, "DECRYPT"));
         }
 
         [Fact]

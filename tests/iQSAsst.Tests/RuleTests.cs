@@ -43,6 +43,7 @@ namespace iQSAsst.Tests
             Assert.Equal("美国", ((string[])found[0])[6]);
 
             ArrayList bulk = new ArrayList();
+            bulk.Add(new string[] { "ZP404", "3700000001", "生产企业", "没有明细的组批" });
             bulk.Add(new string[] { "ZP001", "3700000001", "生产企业", "钢管" });
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(new ClsiQS().OutputXMLString(connection, "S1", "R1", "HW", bulk));
@@ -65,8 +66,8 @@ namespace iQSAsst.Tests
                 + "<STD_QUANTITY>{3}</STD_QUANTITY><STD_QUANTITY_UNIT>&lt;无单位&gt;</STD_QUANTITY_UNIT><STD_WEIGHT>{4}</STD_WEIGHT>"
                 + "<STD_WEIGHT_UNIT>035</STD_WEIGHT_UNIT></BULK_GOODS_RECORD>";
             string xml = "<TORRALIX_BULK><NT_BULK><BULK_NO>ZP9</BULK_NO><REG_NO>R1</REG_NO><ComposeBatchType>1</ComposeBatchType>"
-                + "<BULK_GOODS_DESC>" + string.Format(goods, "1", "5", "60", "0", "55") + string.Format(goods, "2",
-                    des.DESMethod("K1234567", "I1234567", "7", "DECRYPT"), "70", "3", "9") + "</BULK_GOODS_DESC></NT_BULK></TORRALIX_BULK>";
+                + "<BULK_GOODS_DESC>\r\n  " + string.Format(goods, "1", "5", "60", "0", "55") + "\r\n  " + string.Format(goods, "2",
+                    des.DESMethod("K1234567", "I1234567", "7", "ENCRYPT"), "70", "3", "9") + "</BULK_GOODS_DESC></NT_BULK></TORRALIX_BULK>";
 
             BtoBi plain = new BtoBi();
             plain.SetStrConn = DbConn;

@@ -119,7 +119,7 @@ namespace iQSAsst.Tests
 
         public static string Des(string value)
         {
-            return new ClsDES().DESMethod("KEY_HERE", "IV__HERE", value, "DECRYPT");
+            return new ClsDES().DESMethod("KEY_HERE", "IV__HERE", value, "ENCRYPT");
         }
 
         public static void ClearTables()
