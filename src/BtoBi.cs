@@ -221,7 +221,7 @@ namespace iQSAsst
 		/// </summary>
 		private static void AddParam(System.Data.OleDb.OleDbCommand cmd, string value)
 		{
-			cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, (object)(value ?? ""));
+			cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, value ?? "");
 		}
 
 		/// <summary>
@@ -257,7 +257,6 @@ namespace iQSAsst
 				cmdExecute.Connection =conn;
 				cmdExecute.Transaction = cmdTransaction;				
 
-				int iCount=0;
 				foreach (GoodMessage tmp in arrayList)
 				{
 					sbSQL.Remove(0,sbSQL.Length);
@@ -316,7 +315,7 @@ namespace iQSAsst
 					AddParam(cmdExecute, tmp.PURPOSE_CODE);
 					AddParam(cmdExecute, tmp.PROD_REG_NO);
 					AddParam(cmdExecute, tmp.CIQ_CODE);
-					iCount=cmdExecute.ExecuteNonQuery();
+					cmdExecute.ExecuteNonQuery();
 				}
 
 				cmdTransaction.Commit();

@@ -9,8 +9,7 @@ namespace iQSAsst
         /// </summary>
         public ArrayList DoArrayListXM(ArrayList BulkParam , bool IFEncrypt)
         {
-            ArrayList AL_Return = new ArrayList();
-            return AL_Return; // 傳回值
+            return new ArrayList(); // 傳回值
 
         }
     }

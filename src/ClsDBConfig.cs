@@ -845,7 +845,7 @@ namespace iQSAsst
 					filename.Append(filearray[0]);
 					if(!File.Exists(filename.ToString()))
 					{
-						srcfileinfo = commFunction.SearchFile(searchpath,(string)filearray[0]);
+						srcfileinfo = commFunction.SearchFile(searchpath,filearray[0]);
 						if(srcfileinfo != null)
 						{
 							srcfileinfo.CopyTo(filename.ToString());

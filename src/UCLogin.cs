@@ -393,8 +393,7 @@ namespace iQSAsst
                     message = "";
                     if ((result.GetUpperBound(0) > 0) && (result[1] != null) && (result[1].Trim().Length > 0))
                     {
-                        char[] separator = new char[] { '|' };
-                        parts = result[1].Split(separator);
+                        parts = result[1].Split('|');
                         info.EnterpriseID = parts[0].Trim();
                         if (parts.GetUpperBound(0) > 0)
                         {
@@ -455,8 +454,7 @@ namespace iQSAsst
                     setting.SaveAppSetting("SaveLogin", this.cbx_SaveLogin.Checked.ToString());
                     setting.SaveAppSetting("Task", task.ToString());
                     setting.SaveAppSetting("RegisterNo", hardwareInfo);
-                    string[] emptyValues = new string[] { "", "", "" };
-                    parts = emptyValues;
+                    parts = new string[] { "", "", "" };
                     if (this.cbx_SaveLogin.Checked)
                     {
                         parts[0] = rc.encrypt(info.EntCode, info.SEEDKEY);

@@ -307,7 +307,7 @@ namespace iQSAsst
 				this.DBConnectString = new ClsDBConfig().getConnectString(1);
 				if(DBConnectString == null || DBConnectString.Trim().Length < 1)
 				{
-					MessageBox.Show((Control) this,"无法连接示例电子申报系统数据库，请首先配置系统参数！","提示信息",MessageBoxButtons.OK,MessageBoxIcon.Information);
+					MessageBox.Show(this,"无法连接示例电子申报系统数据库，请首先配置系统参数！","提示信息",MessageBoxButtons.OK,MessageBoxIcon.Information);
 					return;
 				}
 			}

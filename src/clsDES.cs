@@ -32,7 +32,6 @@ namespace iQSAsst
             byte[] byIV = System.Text.ASCIIEncoding.ASCII.GetBytes(IV);
 
             DESCryptoServiceProvider objDES = new DESCryptoServiceProvider();
-            int keySize = objDES.KeySize;
             MemoryStream me = new MemoryStream();
             CryptoStream cstream = new CryptoStream(me, objDES.CreateEncryptor(byKey, byIV), CryptoStreamMode.Write);
             StreamWriter sw = new StreamWriter(cstream);
