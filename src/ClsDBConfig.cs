@@ -78,7 +78,7 @@ namespace iQSAsst
 			string serverName = "";
 			string userName = "";
 			string password = "";
-            string serverName2 = "";
+            string databaseName = "";
 			StringBuilder iwgcString = new StringBuilder(1000);
             ClsAppSetting clsAppSetting = new ClsAppSetting();
             string software = clsAppSetting.ReadAppSetting("ProductionName");
@@ -114,7 +114,7 @@ namespace iQSAsst
                     {
                         if (service_id.Equals("iQS"))
                         {
-                            serverName2 = commFunction.checkNull(root.GetElementsByTagName("database_name"));
+                            databaseName = commFunction.checkNull(root.GetElementsByTagName("database_name"));
 							break;
 						}
 					}
@@ -124,12 +124,12 @@ namespace iQSAsst
 			{
 				Logger.error(ex);
 			}			
-			if(serverName2 != null && serverName2.Trim().Length > 0)
+			if(databaseName != null && databaseName.Trim().Length > 0)
 			{
 				iwgcString.Append("Provider=SQLOLEDB;data source=");
 				iwgcString.Append(serverName);
 				iwgcString.Append(";database=");
-				iwgcString.Append(serverName2);
+				iwgcString.Append(databaseName);
 				iwgcString.Append(";user id=");
 				iwgcString.Append(userName);
 				iwgcString.Append(";password=");
@@ -149,7 +149,7 @@ namespace iQSAsst
             XmlDocument doc = null;
             XmlElement root = null;
             StreamWriter file = null;
-            string iwgcX1 = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
+            string iwgcXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
             try
             {
                 LoadFiles(searchfolder);
@@ -197,7 +197,7 @@ namespace iQSAsst
                 root.AppendChild(item1);
                 root.AppendChild(item2);
                 root.AppendChild(item3);
-                iwgcX1 += root.OuterXml;
+                iwgcXml += root.OuterXml;
 
                 if (File.Exists(filename))
                 {
@@ -205,7 +205,7 @@ namespace iQSAsst
                 }
                 rc4 = new RC4();
                 file = File.CreateText(filename);
-                file.Write(rc4.encrypt(iwgcX1, SystemInfo.getInstance().SEEDKEY));
+                file.Write(rc4.encrypt(iwgcXml, SystemInfo.getInstance().SEEDKEY));
                 file.Close();
                 file = null;
                 ret = true;
@@ -436,16 +436,16 @@ namespace iQSAsst
 		//调用com组件module0.DataImpExp.dll读数据库链接
 		private string CallDataImpExpDll()
 		{
-			string classname = "";
+			string connectString = "";
 			try
 			{
 				//通过module0.DataImpExp.dll读数据库链接
-				classname = module0.ClsDataBase.GetConnectString("module10"); 
+				connectString = module0.ClsDataBase.GetConnectString("module10"); 
 			}
 			catch
 			{
 			}
-			return classname;
+			return connectString;
 		}
         //解密读取iQS独立安装时的 iQS X4信息
         private string readIwgcX4()
@@ -456,7 +456,7 @@ namespace iQSAsst
             string serverName = "";
             string userName = "";
             string password = "";
-            string serverName2 = "";
+            string databaseName = "";
             StringBuilder iwgcString = new StringBuilder(1000);
             RC4 rc4 = null;
             XmlDocument doc = null;
@@ -487,7 +487,7 @@ namespace iQSAsst
                     string service_id = commFunction.checkNull(root.GetElementsByTagName("service_id"));
                     if (service_id.Equals("iDecl"))
                     {
-                        serverName2 = commFunction.checkNull(root.GetElementsByTagName("database_name"));
+                        databaseName = commFunction.checkNull(root.GetElementsByTagName("database_name"));
                         break;
                     }
                 }
@@ -496,12 +496,12 @@ namespace iQSAsst
             {
                 Logger.error(ex);
             }
-            if (serverName2 != null && serverName2.Trim().Length > 0)
+            if (databaseName != null && databaseName.Trim().Length > 0)
             {
                 iwgcString.Append("Provider=SQLOLEDB;data source=");
                 iwgcString.Append(serverName);
                 iwgcString.Append(";database=");
-                iwgcString.Append(serverName2);
+                iwgcString.Append(databaseName);
                 iwgcString.Append(";user id=");
                 iwgcString.Append(userName);
                 iwgcString.Append(";password=");
@@ -555,7 +555,7 @@ namespace iQSAsst
             XmlDocument doc = null;
             XmlElement root = null;
             StreamWriter file = null;
-            string iwgcX1 = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
+            string iwgcXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
             try
             {
                 LoadFiles(searchfolder);
@@ -603,7 +603,7 @@ namespace iQSAsst
                 root.AppendChild(item1);
                 root.AppendChild(item2);
                 root.AppendChild(item3);
-                iwgcX1 += root.OuterXml;
+                iwgcXml += root.OuterXml;
 
                 if (File.Exists(filename))
                 {
@@ -611,7 +611,7 @@ namespace iQSAsst
                 }
                 rc4 = new RC4();
                 file = File.CreateText(filename);
-                file.Write(rc4.encrypt(iwgcX1, SystemInfo.getInstance().SEEDKEY));
+                file.Write(rc4.encrypt(iwgcXml, SystemInfo.getInstance().SEEDKEY));
                 file.Close();
                 file = null;
                 ret = true;
@@ -654,7 +654,7 @@ namespace iQSAsst
             string serverName = "";
             string userName = "";
             string password = "";
-            string serverName2 = "";   
+            string databaseName = "";   
             StringBuilder iwgcString = new StringBuilder(1000);
             ClsAppSetting clsAppSetting = new ClsAppSetting();
             string software = clsAppSetting.ReadAppSetting("ProductionName");
@@ -687,7 +687,7 @@ namespace iQSAsst
                     string service_id = commFunction.checkNull(root.GetElementsByTagName("service_id"));
                     if (software.Equals("iEQM")&&(service_id.Equals("EQM")))
                     {
-                        serverName2 = commFunction.checkNull(root.GetElementsByTagName("database_name"));
+                        databaseName = commFunction.checkNull(root.GetElementsByTagName("database_name"));
                         break;
                     }
                 }
@@ -696,12 +696,12 @@ namespace iQSAsst
             {
                 Logger.error(ex);
             }
-            if (serverName2 != null && serverName2.Trim().Length > 0)
+            if (databaseName != null && databaseName.Trim().Length > 0)
             {
                 iwgcString.Append("Provider=SQLOLEDB;data source=");
                 iwgcString.Append(serverName);
                 iwgcString.Append(";database=");
-                iwgcString.Append(serverName2);
+                iwgcString.Append(databaseName);
                 iwgcString.Append(";user id=");
                 iwgcString.Append(userName);
                 iwgcString.Append(";password=");
@@ -721,7 +721,7 @@ namespace iQSAsst
             XmlDocument doc = null;
             XmlElement root = null;
             StreamWriter file = null;
-            string iwgcX1 = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
+            string iwgcXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
             try
             {
                 LoadFiles(searchfolder);
@@ -777,7 +777,7 @@ namespace iQSAsst
                 root.AppendChild(item1);
                 root.AppendChild(item2);
                 root.AppendChild(item3);
-                iwgcX1 += root.OuterXml;
+                iwgcXml += root.OuterXml;
 
                 if (File.Exists(filename))
                 {
@@ -785,7 +785,7 @@ namespace iQSAsst
                 }
                 rc4 = new RC4();
                 file = File.CreateText(filename);
-                file.Write(rc4.encrypt(iwgcX1, SystemInfo.getInstance().SEEDKEY));
+                file.Write(rc4.encrypt(iwgcXml, SystemInfo.getInstance().SEEDKEY));
                 file.Close();
                 file = null;
                 ret = true;
