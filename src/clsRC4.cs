@@ -3,7 +3,7 @@ using System.Text;
 
 namespace iQSAsst
 {
-    public partial class RC4 : Encryption
+    public class RC4 : Encryption
     {
         private const int BUFFER_SIZE = 4096;
         /// <summary>
