@@ -20,7 +20,7 @@ namespace iQSAsst
             // BaseDirectory already ends with a path separator, so the file name is appended
             // directly. The file therefore sits beside the executable, and writing it needs write
             // access to that folder.
-            CONFIG_FILE_NAME = AppDomain.CurrentDomain.BaseDirectory.ToString() + "iQSAsst.config";
+            CONFIG_FILE_NAME = AppDomain.CurrentDomain.BaseDirectory + "iQSAsst.config";
         }
         
         /// <summary>
